@@ -59,7 +59,7 @@ namespace SV43FirmwareTool
             msp430_driver.OnComplete += FirmwareUpgradeComplete;
             
             beta_flag = beta;
-            s3Client = AWSClientFactory.CreateAmazonS3Client("YOUR_AWS_ACCESS_KEY", "YOUR_AWS_SECRET_KEY", RegionEndpoint.USEast1);
+            s3Client = new AmazonS3Client(Properties.Settings.Default.AWSAccessKey, Properties.Settings.Default.AWSSecretKey, RegionEndpoint.USEast1);
 
             Version version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
             lblVersion.Text = String.Format("Jaldalix StyleView Firmware Tool, version {0}", version.ToString(2));
