@@ -232,10 +232,20 @@ namespace SV43FirmwareTool
                 Key = S3Paths.GetFirmwareDirectory(this.beta_flag) + filename,
             };
 
-            GetObjectMetadataResponse response = s3Client.GetObjectMetadata(request);
-            // The ETag arrives in double quotes. Trimming them and lowering the case lets it equal
-            // the hex string from GetMD5HashFromStream whenever the object's ETag is its MD5.
-            return response.ETag.ToLower().Trim(new Char[] { '\"' });
+            try
+            {
+                GetObjectMetadataResponse response = s3Client.GetObjectMetadata(request);
+                // The ETag arrives in double quotes. Trimming them and lowering the case lets it equal
+                // the hex string from GetMD5HashFromStream whenever the object's ETag is its MD5.
+                return response.ETag.ToLower().Trim(new Char[] { '\"' });
+            }
+            catch (Exception e)
+            {
+                Lockout("Failed to check latest firmware version");
+                MessageBox.Show(e.ToString(), "Exception", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+
+            return string.Empty;
         }
 
         private string GetMD5HashFromStream(Stream stream)

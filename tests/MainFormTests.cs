@@ -1,9 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -94,6 +96,38 @@ namespace SV43FirmwareTool.Tests
                 return BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", "").ToLower();
         }
 
+        private static void PutObject(string key, string text)
+        {
+            HttpWebRequest request = WebRequest.CreateHttp(Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_S3") + "/jaldalix/" + key);
+            request.Method = "PUT";
+            byte[] body = Encoding.UTF8.GetBytes(text);
+            using (Stream stream = request.GetRequestStream())
+                stream.Write(body, 0, body.Length);
+            request.GetResponse().Dispose();
+        }
+
+        /// <summary>
+        /// Starts the tool, answering each message box it shows; returns how many it showed.
+        /// </summary>
+        private int StartAnsweringMessages(string device)
+        {
+            int shown = 0;
+            using (System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                answer.Tick += (sender, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(open => open.Modal).ToList())
+                    {
+                        shown++;
+                        box.Close();
+                    }
+                };
+                answer.Start();
+                Start(device);
+            }
+            return shown;
+        }
+
         private static string BucketETag(string key)
         {
             HttpWebRequest request = WebRequest.CreateHttp(Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_S3") + "/jaldalix/" + key);
@@ -128,6 +162,20 @@ namespace SV43FirmwareTool.Tests
             File.WriteAllText(path, "other bytes");
             Start("normal 12");
             Assert.Equal(etag, MD5Of(path));
+
+            // A file name whose object is missing is reported, and the tool still starts.
+            string filename_key = S3Paths.GetFirmwareFilename(false);
+            PutObject(filename_key, "controller_fw_v99.txt\n");
+            try
+            {
+                Assert.Equal(1, StartAnsweringMessages("normal 12"));
+                Assert.Equal("Status: Connected", Find("lblStatus").Text);
+                Assert.False(File.Exists((string)State("firmware_path")));
+            }
+            finally
+            {
+                PutObject(filename_key, Path.GetFileName(path) + "\n");
+            }
         }
 
         [Fact]
