@@ -176,7 +176,8 @@ namespace SV43FirmwareTool
                 }))
                 using (StreamReader reader = new StreamReader(response.ResponseStream))
                 {
-                    filename = reader.ReadLine();
+                    // An empty object gives null, read as the empty name a failed request leaves.
+                    filename = reader.ReadLine() ?? "";
                 }
             }
             catch (Exception e)
