@@ -560,7 +560,10 @@ namespace SV43FirmwareTool
                     }
                 }
 
-                UpdateDisplay();
+                // A connect that ended in HandleException has left connected false and the status
+                // at "Status: Exception"; redrawing would replace it with "Disconnected".
+                if (connected || !status)
+                    UpdateDisplay();
             }
             catch (Exception e)
             {
