@@ -753,9 +753,13 @@ namespace SV43FirmwareTool
             // Goes through SetControlPropertyThreadSafe so this works from any thread.
             SetControlPropertyThreadSafe(btnUpgradeFirmware, "Enabled", false);
 
-            Font font = new Font(FontFamily.GenericSansSerif, 12);
-            img_wait_progress = CreateImage(font, Color.Yellow, Color.SkyBlue, "WAIT", firmware_upgrade_progress);
+            // The blocking set replaces the previous progress image, which is then released.
+            Image previous_image = img_wait_progress;
+            using (Font font = new Font(FontFamily.GenericSansSerif, 12))
+                img_wait_progress = CreateImage(font, Color.Yellow, Color.SkyBlue, "WAIT", firmware_upgrade_progress);
             SetControlPropertyThreadSafe(pictFirmwareVersion, "Image", img_wait_progress);
+            if (previous_image != null)
+                previous_image.Dispose();
         }
 
         private void FirmwareUpgradeComplete(bool status)
