@@ -63,7 +63,6 @@ namespace SV43FirmwareTool
 
             Version version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
             lblVersion.Text = String.Format("Jaldalix StyleView Firmware Tool, version {0}", version.ToString(2));
-            txtFaults.ForeColor = txtFaults.ForeColor; 
 
             InitializeImages();
             InitializeState(false);
