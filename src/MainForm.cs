@@ -135,7 +135,6 @@ namespace SV43FirmwareTool
         {
             string fw_version_string = "";
             int fw_version = int.MaxValue;
-            bool valid_fw_version = false;
             
             try
             {
@@ -155,8 +154,7 @@ namespace SV43FirmwareTool
                 MessageBox.Show(e.ToString(), "Exception", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
-            valid_fw_version = Int32.TryParse(fw_version_string, out fw_version);
-            if (!valid_fw_version)
+            if (!Int32.TryParse(fw_version_string, out fw_version))
                 fw_version = int.MaxValue;
 
             return fw_version;
@@ -619,7 +617,7 @@ namespace SV43FirmwareTool
 
                 // Only exact equality passes, so a device newer than the latest version is also
                 // marked for upgrade.
-                if ((firmware_version == latest_firmware_version))
+                if (firmware_version == latest_firmware_version)
                 {
                     firmware_upgrade_required = false;
                     firmware_upgrade_status = FirmwareUpgradeStatus.Pass;
@@ -638,11 +636,9 @@ namespace SV43FirmwareTool
 
         private void SetCurrentTime()
         {
-            DateTime now = DateTime.Now;
-
             try
             {
-                driver.SetTime(now);
+                driver.SetTime(DateTime.Now);
             }
             catch (Exception e)
             {
@@ -747,7 +743,7 @@ namespace SV43FirmwareTool
         private void FirmwareUpgradeProgressUpdate(int progress)
         {
             // The driver reports 0 to 100, e.g. 45 becomes 0.45 and a 45-pixel bar.
-            this.firmware_upgrade_progress = (float)progress / 100.0f;
+            this.firmware_upgrade_progress = progress / 100.0f;
 
             // Goes through SetControlPropertyThreadSafe so this works from any thread.
             SetControlPropertyThreadSafe(btnUpgradeFirmware, "Enabled", false);
