@@ -21,7 +21,6 @@ namespace SV43FirmwareTool
         private bool beta_flag;
         private IAmazonS3 s3Client;
 
-        private Image img_drawer_config;
         private Image img_none;
         private Image img_wait;
         private Image img_wait_progress;
@@ -31,7 +30,6 @@ namespace SV43FirmwareTool
         private Image img_pass;
         private Image img_fail;
         private Image img_upgrade;
-        private Image img_voltage;
 
         private bool connected;
         private bool bootloader_connected;
