@@ -487,7 +487,7 @@ namespace SV43FirmwareTool
                     case DriverWrapperALD.e_device_change.e_device_change_arrived:
                         // Connect runs 100 ms after arrival, and the UI thread is blocked for that
                         // time.
-                        System.Threading.Thread.Sleep(100);
+                        Thread.Sleep(100);
                         Connect();
                         break;
                     case DriverWrapperALD.e_device_change.e_device_change_unknown:
@@ -503,7 +503,7 @@ namespace SV43FirmwareTool
                         BootloaderDisconnectedEvent();
                         break;
                     case TI_BSL430_Wrapper.e_device_change.e_device_change_arrived:
-                        System.Threading.Thread.Sleep(100);
+                        Thread.Sleep(100);
                         BootloaderConnectedEvent();
                         break;
                 }
@@ -685,7 +685,7 @@ namespace SV43FirmwareTool
                 }
                 else if (bootloader_connected)
                 {
-                    new System.Threading.Thread(() => { this.WriteFirmware(); }).Start();
+                    new Thread(() => { this.WriteFirmware(); }).Start();
                 }
             }
             catch (Exception e)
